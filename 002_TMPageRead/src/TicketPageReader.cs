@@ -143,7 +143,7 @@ namespace TMPageRead
 		public static Ticket[] GetTicketsOld(string htmlsource)
 		{
 			System.Collections.ArrayList tickets = new ArrayList();
-			Match m = matchtickets1.Match(htmlsource);
+			Match m = matchticketsDep.Match(htmlsource);
 			int seats = 0;
 			int startSeats = 0;
 			string descr = "";

@@ -112,11 +112,11 @@ namespace WebLibrary
 			// scheme.
 			if(uri.Port == 443 || uri.Scheme.ToLower() == "https2")
 			{
-				// A direct secure connection always goes to port 443, even when the URI names
-				// another port.
+				// A direct secure connection goes to the port the URI names, or 443 where it
+				// names none.
 				if(proxy == null || proxy.IsBypassed(new Uri("https://" + this.uri.Host.ToString() + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery)))
 				{
-					return new SSLClient.SSLStream(this.uri.Host, 443, this.Timeout);
+					return new SSLClient.SSLStream(this.uri.Host, this.uri.Port > 0 ? this.uri.Port : 443, this.Timeout);
 				}
 				else
 				{
@@ -300,17 +300,8 @@ namespace WebLibrary
 				while(response.StatusCode == HttpStatusCode.Found && this.AllowAutoRedirect && response.Location != null)
 				{
 					this.method = "GET";
-					try
-					{
-						uri = new Uri(response.Location);
-					}
-					catch(UriFormatException)
-					{
-						// this is a relative url, fill in missing URI components
-						UriBuilder builder = new UriBuilder(this.uri.Scheme, this.uri.Host, this.uri.Port > 0 ? this.uri.Port : (this.uri.Scheme.ToLower() == "https2" ? 443 : 80), response.Location);
-
-						uri = builder.Uri;
-					}
+					// an absolute, root-relative or relative Location is resolved against the current URI
+					uri = new Uri(uri, response.Location);
 					// close previous response
 					Stream responsestream = response.GetResponseStream();
 
@@ -374,6 +365,7 @@ namespace WebLibrary
 				// if using http proxy, send absolute URI
 				sb.Append("http://");
 				sb.Append(this.uri.Host);
+				sb.Append(this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "");
 			}
 			sb.Append(this.uri.PathAndQuery);
 			sb.Append(" HTTP/1.1\r\n");

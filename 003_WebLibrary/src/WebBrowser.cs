@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using WebSupergoo.SSLClient;
+using SSLClient;
 
 namespace WebLibrary
 {

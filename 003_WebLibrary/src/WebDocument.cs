@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Collections;
-using WebSupergoo.SSLClient;
+using SSLClient;
 
 namespace WebLibrary
 {
@@ -138,6 +138,7 @@ namespace WebLibrary
 				if ( index == 0 ) break;
 			}
 
+			body.SetInnerText( sb.ToString() );
 			Regex r = new Regex( "<body[^>]+?>(?<Body>\\w+?)</body>", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline );
 			Match m = r.Match( HTML );
 			if ( m.Success ) body.SetInnerText( m.Groups[ "Body" ].Value ); 
@@ -409,8 +410,8 @@ namespace WebLibrary
 					catch( Exception ){}
 				}
 				// The search resumes after the decoded character, so "%2541" gives "%41" rather
-				// than "A".
-				Index = String.IndexOf( '%', Index + 1 );
+				// than "A". Replacing every copy may have left the string shorter than that.
+				Index = String.IndexOf( '%', Math.Min( Index + 1, String.Length ) );
 			}
 
 			return String;
