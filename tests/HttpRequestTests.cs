@@ -108,6 +108,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RedirectCycleEndsWithWebException()
+		{
+			using TestServer server = Recorder(new StringBuilder(), "HTTP/1.1 302 Found\r\nLocation: /loop\r\n\r\n");
+			HttpRequest request = Create("http2://127.0.0.1:" + server.Port + "/loop");
+			Assert.Throws<WebException>(() => request.GetResponse());
+		}
+
+		[Fact]
+		public void UnlistedStatusCodeKeepsTheResponse()
+		{
+			using TestServer server = Recorder(new StringBuilder(), "HTTP/1.1 422 Unprocessable Entity\r\nContent-Length: 3\r\n\r\nbad");
+			HttpResponse response = (HttpResponse)Create("http2://127.0.0.1:" + server.Port + "/").GetResponse();
+			Assert.Equal((422, (HttpStatusCode)422, "Unprocessable Entity"), (response.Status, response.StatusCode, response.StatusString));
+			Assert.Equal("bad", Body(response));
+		}
+
+		[Fact]
 		public void PreAuthenticateSendsBasicCredentialsToTheOriginalHostOnly()
 		{
 			StringBuilder other = new StringBuilder();
@@ -192,6 +209,26 @@ namespace Tests
 			SpinWait.SpinUntil(() => body != null, 10000);
 			Assert.Equal("hello!", body);
 			Assert.EndsWith("\r\n\r\nbody", received.ToString());
+		}
+
+		[Fact]
+		public void EndGetResponseWaitsForTheRequestBeganWithoutACallback()
+		{
+			StringBuilder received = new StringBuilder();
+			ManualResetEvent arrived = new ManualResetEvent(false);
+			using TestServer server = new TestServer(stream =>
+			{
+				received.Append(TestServer.ReadRequest(stream));
+				arrived.Set();
+				Thread.Sleep(200);
+				TestServer.Send(stream, Hello);
+			});
+			HttpRequest request = Create("http2://127.0.0.1:" + server.Port + "/once");
+			IAsyncResult pending = request.BeginGetResponse(null, null);
+			Assert.True(arrived.WaitOne(10000));
+			Assert.Equal("hello", Body(request.EndGetResponse(pending)));
+			Assert.True(pending.AsyncWaitHandle.WaitOne(10000));
+			Assert.Single(received.ToString().Split("GET /once", StringSplitOptions.RemoveEmptyEntries));
 		}
 	}
 }

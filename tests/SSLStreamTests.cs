@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using SSLClient;
 using Xunit;
 
@@ -52,6 +53,24 @@ namespace Tests
 			Assert.Equal(0, ssl.Read(new byte[10], 0, 10));
 			ssl.Close();
 			Assert.Equal(data, received);
+		}
+
+		[Fact]
+		public void CloseSendsWhatWasWrittenButNotFlushed()
+		{
+			byte[] received = new byte[5];
+			ManualResetEvent done = new ManualResetEvent(false);
+			using TestServer server = new TestServer(stream =>
+			{
+				stream.ReadExactly(received);
+				done.Set();
+			}, true);
+			SSLStream ssl = new SSLStream("127.0.0.1", server.Port, 1024, 5000);
+			ssl.Flush();
+			ssl.Write(Encoding.ASCII.GetBytes("hello"), 0, 5);
+			ssl.Close();
+			Assert.True(done.WaitOne(10000));
+			Assert.Equal("hello", Encoding.ASCII.GetString(received));
 		}
 
 		[Theory]

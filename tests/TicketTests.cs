@@ -28,6 +28,9 @@ namespace Tests
 				Assert.Equal(("Sec 101", "G", "Adult", "Lower bowl, aisle", 45.50m), (t.Section, t.Row, t.Type, t.Description, t.Price));
 			}
 			Assert.Contains("Section: Sec 101 Row: G Price: 45.50", tickets[0].ToString());
+
+			string twoSeats = SeatedPage.Replace("1 - 3", "7 - 8").Replace(" x 3", " x 2");
+			Assert.Equal(new[] { 7, 8 }, System.Array.ConvertAll(Ticket.GetTickets(twoSeats), t => t.SeatNumber));
 		}
 
 		[Fact]
@@ -46,6 +49,7 @@ namespace Tests
 		public void PageWithoutTicketsGivesAnEmptyArray()
 		{
 			Assert.Empty(Ticket.GetTickets("<html><body><p>Your order is on its way.</p></body></html>"));
+			Assert.Empty(Ticket.GetTickets("<div class=\"shipValueRight\">Floor<br>Standing only</div>"));
 		}
 
 		[Fact]

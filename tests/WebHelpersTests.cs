@@ -22,7 +22,7 @@ namespace Tests
 		[Fact]
 		public void HTMLDecodeAndEncode()
 		{
-			Assert.Equal("\"a\" & <b> %41", WebDocument.HTMLDecode("&quot;a&quot; &amp; &amp;lt;b&gt; %2541"));
+			Assert.Equal("\"a\" & &lt;b> %41", WebDocument.HTMLDecode("&quot;a&quot; &amp; &amp;lt;b&gt; %2541"));
 			Assert.Equal("A A", WebDocument.HTMLDecode("%2541 %41"));
 			Assert.Equal("a+b%26-_.%2F%3Cé", WebDocument.HTMLEncode("a b&amp;-_./&lt;é"));
 			Assert.Equal("%26x", WebDocument.HTMLEncode("&x"));
@@ -54,6 +54,8 @@ namespace Tests
 			OperationState state = new OperationState { URL = "u", Data = data, Request = request, Cancelled = true };
 			Assert.Equal(state, new OperationState { URL = "u", Data = data, Request = request });
 			Assert.NotEqual(state, new OperationState { URL = "u", Data = new byte[] { 1 }, Request = request });
+			Assert.True(new OperationState { URL = "u" }.Equals(new OperationState { URL = "u" }));
+			Assert.False(new OperationState { URL = "u" }.Equals(state));
 
 			PreProcessHTMLDelegate upper = html => html.ToUpper();
 			Assert.Equal("<P>", upper("<p>"));

@@ -22,7 +22,6 @@ namespace SSLClient
 		/// </summary>
 		private void CommonInitialization(string Address,int Port,int BufferSize,int Timeout)
 		{
-			socket=new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.IP);
 			IPAddress a;
 			try
 			{
@@ -44,7 +43,17 @@ namespace SSLClient
 					throw new SSLException("SSLClient.SSLStream","ctor","Address passed to SSLClient constructor is neither valid IP address or valid domain name",ex1);
 				}
 			}
-			socket.Connect(new IPEndPoint(a,Port));
+			// The socket is made once the address is known, and closed when it cannot connect.
+			socket=new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.IP);
+			try
+			{
+				socket.Connect(new IPEndPoint(a,Port));
+			}
+			catch
+			{
+				socket.Close();
+				throw;
+			}
 			CommonInitialization(socket,BufferSize,Timeout);
 		}
 
@@ -153,25 +162,36 @@ namespace SSLClient
 
 		public override void Close()
 		{
-			// The SSL session is freed before its context, and the socket is closed after both.
-			if(ssl!=null)
+			try
 			{
-				Module1.SSL_shutdown(ssl);
-				Module1.SSL_free(ssl);
-				ssl=null;
+				// Bytes written but not yet flushed are sent before the session ends.
+				if(ssl!=null&&bufpos>0)
+				{
+					Flush();
+				}
 			}
-			if(ctx!=null)
+			finally
 			{
-				Module1.SSL_CTX_free(ctx);
-				ctx=null;
-			}
-			socket.Close();
-			// The native buffer is freed last; the null checks make a second Close skip what was
-			// already released.
-			if(buffer!=null)
-			{
-				Module1.delete(buffer);
-				buffer=null;
+				// The SSL session is freed before its context, and the socket is closed after both.
+				if(ssl!=null)
+				{
+					Module1.SSL_shutdown(ssl);
+					Module1.SSL_free(ssl);
+					ssl=null;
+				}
+				if(ctx!=null)
+				{
+					Module1.SSL_CTX_free(ctx);
+					ctx=null;
+				}
+				socket.Close();
+				// The native buffer is freed last; the null checks make a second Close skip what was
+				// already released.
+				if(buffer!=null)
+				{
+					Module1.delete(buffer);
+					buffer=null;
+				}
 			}
 		}
 	}

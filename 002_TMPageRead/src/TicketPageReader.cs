@@ -82,8 +82,7 @@ namespace TMPageRead
 			Match tNums2 = matchtickets2.Match(htmlsource);
 			if (tNums.Success && tNums2.Success) 
 			{
-				// Quantity from the price line sets the ticket count. A quantity of zero makes the
-				// step division below throw.
+				// Quantity from the price line sets the ticket count.
 				parsedTickets = new Ticket[int.Parse(tNums2.Groups["Quantity"].Value)];
 				string endSeat = tNums.Groups["EndSeat"].Value;
 				if (endSeat.Equals(""))
@@ -92,9 +91,9 @@ namespace TMPageRead
 				// StartSeat and EndSeat are captured as \w+ but must be integers here, or
 				// int.Parse throws. A single seat with no EndSeat gives diff 0.
 				int diff = Math.Abs(int.Parse(endSeat) - int.Parse(tNums.Groups["StartSeat"].Value));
-				// The step uses integer division. For seats 1 - 3 with quantity 3, diff 2 is even,
-				// so the step is (2 + 1) / 3 = 1, giving seats 1, 2, 3.
-				int dif = (diff % 2 == 1) ? diff / parsedTickets.Length : (diff + 1) / parsedTickets.Length;
+				// The step spreads the tickets from the start seat to the end seat. For seats 1 - 3
+				// with quantity 3 it is 2 / 2 = 1, giving seats 1, 2, 3; seats 1 - 2 give 1, 2.
+				int dif = parsedTickets.Length > 1 ? diff / (parsedTickets.Length - 1) : 0;
 				
 				int l = parsedTickets.Length;
 				int stSeat = int.Parse(tNums.Groups["StartSeat"].Value);
@@ -113,8 +112,8 @@ namespace TMPageRead
 				string sect = tNums.Groups["Section"].Value, desc = tNums.Groups["Description"].Value;
 				decimal price = new Decimal(0);
 				// matchGA also matches seated blocks, so this branch is reached when matchtickets2
-				// failed. Quantity is then empty and int.Parse throws.
-				int LENGTH = int.Parse(tNums2.Groups["Quantity"].Value);
+				// failed. There is then no quantity, and no tickets.
+				int LENGTH = tNums2.Success ? int.Parse(tNums2.Groups["Quantity"].Value) : 0;
 				// Every price line is summed, and each ticket gets the total. Lines of 10.00 and
 				// 5.00 give each ticket 15.00.
 				while(tNums2.Success) 

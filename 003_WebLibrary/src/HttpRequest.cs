@@ -73,7 +73,7 @@ namespace WebLibrary
 			WebAsyncResult result = new WebAsyncResult(Callback, State, true);
 
 			result.WaitHandle.Set();
-			Callback(result);
+			Callback?.Invoke(result);
 			return result;
 		}
 
@@ -120,7 +120,6 @@ namespace WebLibrary
 				}
 				else
 				{
-					Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
 					Uri proxyuri = proxy.GetProxy(new Uri("https://" + this.uri.Host.ToString() + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery));
 					IPAddress ipaddress;
 
@@ -140,11 +139,22 @@ namespace WebLibrary
 					{
 						ipaddress = IPAddress.Parse(proxyuri.Host);
 					}
+					// The socket is made once the proxy's address is known, and closed when it
+					// cannot connect.
+					Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
 					// Timeout is in milliseconds; the default of zero means no send or receive
 					// timeout on the tunnel socket.
 					socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, this.Timeout);
 					socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, this.Timeout);
-					socket.Connect(new IPEndPoint(ipaddress, proxyuri.Port));
+					try
+					{
+						socket.Connect(new IPEndPoint(ipaddress, proxyuri.Port));
+					}
+					catch
+					{
+						socket.Close();
+						throw;
+					}
 					// send CONNECT command to establish tunnel
 					StringBuilder sb = new StringBuilder("CONNECT ");
 
@@ -208,6 +218,7 @@ namespace WebLibrary
 					}
 					if(ifresponsevalid == false)
 					{
+						socket.Close();
 						throw new WebException("Proxy server failed to establish direct connection to host, received following response from proxy:\n" + responsestring, null, WebExceptionStatus.ConnectFailure, null);
 					}
 					// create SSL stream for communication across proxy
@@ -254,6 +265,8 @@ namespace WebLibrary
 		/// <returns>A WebResponse containing the response from the Internet resource.</returns>
 		public override WebResponse EndGetResponse(IAsyncResult AsyncResult)
 		{
+			// Waits for the request that BeginGetResponse started, so it is not sent twice.
+			AsyncResult.AsyncWaitHandle.WaitOne();
 			return GetResponse();
 		}
 
@@ -290,15 +303,27 @@ namespace WebLibrary
 				// create connection
 				Stream sslstream = CreateConnection();
 
-				// The body is written from the buffered request stream by WriteHeaders, so it must
-				// be fully written before this call.
-				WriteHeaders(sslstream);
-				sslstream.Flush();
-				response = new HttpResponse(uri, sslstream, this.timeout);
-				sslstream.Close();
+				try
+				{
+					// The body is written from the buffered request stream by WriteHeaders, so it must
+					// be fully written before this call.
+					WriteHeaders(sslstream);
+					sslstream.Flush();
+					response = new HttpResponse(uri, sslstream, this.timeout);
+				}
+				finally
+				{
+					sslstream.Close();
+				}
+				int redirects = 0;
 				// handle redirect
 				while(response.StatusCode == HttpStatusCode.Found && this.AllowAutoRedirect && response.Location != null)
 				{
+					// A redirect cycle ends after 50 hops, the limit HttpWebRequest allows by default.
+					if(++redirects > 50)
+					{
+						throw new WebException("Too many automatic redirections were attempted", null, WebExceptionStatus.ProtocolError, response);
+					}
 					this.method = "GET";
 					// an absolute, root-relative or relative Location is resolved against the current URI
 					uri = new Uri(uri, response.Location);
@@ -311,10 +336,16 @@ namespace WebLibrary
 					}
 					// create new connection
 					sslstream = CreateConnection();
-					WriteHeaders(sslstream);
-					sslstream.Flush();
-					response = new HttpResponse(uri, sslstream, this.timeout);
-					sslstream.Close();
+					try
+					{
+						WriteHeaders(sslstream);
+						sslstream.Flush();
+						response = new HttpResponse(uri, sslstream, this.timeout);
+					}
+					finally
+					{
+						sslstream.Close();
+					}
 				}
 			}
 			return response;
@@ -335,7 +366,7 @@ namespace WebLibrary
 					getresponseexception = e;
 				}
 				result.WaitHandle.Set();
-				result.Callback(result);
+				result.Callback?.Invoke(result);
 			}
 		}
 

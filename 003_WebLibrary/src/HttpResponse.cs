@@ -171,7 +171,7 @@ namespace WebLibrary {
 							case 503: this.httpstatuscode = HttpStatusCode.ServiceUnavailable; break;
 							case 504: this.httpstatuscode = HttpStatusCode.GatewayTimeout; break;
 							case 505: this.httpstatuscode = HttpStatusCode.HttpVersionNotSupported; break;
-							default: throw new WebException("Web response returned unknown status code", null, WebExceptionStatus.UnknownError, this);
+							default: this.httpstatuscode = (HttpStatusCode)this.httpstatus; break;
 						}
 					}
 				}
@@ -211,7 +211,7 @@ namespace WebLibrary {
 					}
 
 					try {
-						chunklength = Convert.ToInt32(chunkincomplete.Trim(), 16);
+						chunklength = Convert.ToInt32(chunkincomplete.Split(';')[0].Trim(), 16);
 					}
 					catch (FormatException) {
 						DataRead = i;

@@ -17,8 +17,8 @@ namespace WebLibrary
 		public override bool Equals(object obj)
 		{
 			// Cancelled plays no part in equality. Data and Request use their own Equals, which
-			// for an array means the same instance.
-			return obj is OperationState && URL == ((OperationState)obj).URL && Data.Equals( ((OperationState)obj).Data ) && BinaryOutput == ((OperationState)obj).BinaryOutput && Request.Equals( ((OperationState)obj).Request ); 
+			// for an array means the same instance; two nulls are equal.
+			return obj is OperationState && URL == ((OperationState)obj).URL && object.Equals( Data, ((OperationState)obj).Data ) && BinaryOutput == ((OperationState)obj).BinaryOutput && object.Equals( Request, ((OperationState)obj).Request ); 
 		}
 
 		public override int GetHashCode()

@@ -82,7 +82,7 @@ namespace WebLibrary
 					forms[ newform.Name ] = newform;
 					formstack.Push( newform );
 				}
-				else if ( i < HTML.Length - 7 && LowerHTML.Substring( i, 7 ) == "</form>" )
+				else if ( i <= HTML.Length - 7 && LowerHTML.Substring( i, 7 ) == "</form>" )
 				{
 					// A "</form>" with no open form pops an empty Stack and throws
 					// InvalidOperationException.
@@ -360,13 +360,12 @@ namespace WebLibrary
 		/// <param name="String">String to be decoded</param>
 		public static string HTMLDecode( string String )
 		{
-			// The order matters. "&amp;" is decoded before the later entities, so "&amp;lt;" ends
-			// as "<", while "&amp;quot;" stays "&quot;".
+			// The order matters. "&amp;" is decoded after the other entities, so "&amp;lt;" ends
+			// as "&lt;", and "&amp;quot;" as "&quot;".
 			String = String.Replace( "&quot;", "\"" );
-			String = String.Replace( "&amp;", "&" );
 			String = String.Replace( "&lt;", "<" );
 			String = String.Replace( "&gt;", ">" );
-			String = String.Replace( "&trade;", "\x99" );
+			String = String.Replace( "&trade;", "\u2122" );
 			String = String.Replace( "&nbsp;", "\xA0" );
 			String = String.Replace( "&cent;", "¢" );
 			String = String.Replace( "&pound;", "£" );
@@ -391,6 +390,7 @@ namespace WebLibrary
 			String = String.Replace( "&frac12;", "½" );
 			String = String.Replace( "&times;", "×" );
 			String = String.Replace( "&divide;", "÷" );
+			String = String.Replace( "&amp;", "&" );
 
 			// Only escapes whose first digit is 0-9 or a-d and whose second is a hex digit are
 			// decoded, e.g. "%41" becomes "A". Each match replaces every copy of that escape in
