@@ -175,13 +175,13 @@ namespace SSLClient
 				// The SSL session is freed before its context, and the socket is closed after both.
 				if(ssl!=null)
 				{
-					Module1.SSL_shutdown(ssl);
-					Module1.SSL_free(ssl);
+					OpenSSL.SSL_shutdown(ssl);
+					OpenSSL.SSL_free(ssl);
 					ssl=null;
 				}
 				if(ctx!=null)
 				{
-					Module1.SSL_CTX_free(ctx);
+					OpenSSL.SSL_CTX_free(ctx);
 					ctx=null;
 				}
 				socket.Close();
@@ -189,7 +189,7 @@ namespace SSLClient
 				// already released.
 				if(buffer!=null)
 				{
-					Module1.delete(buffer);
+					OpenSSL.FreeBuffer(buffer);
 					buffer=null;
 				}
 			}

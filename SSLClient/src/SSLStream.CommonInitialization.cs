@@ -17,15 +17,15 @@ namespace SSLClient
 			buffer=(sbyte*)Marshal.AllocHGlobal(BufferSize);
 			bufsize=BufferSize;
 			bufpos=0;
-			method=Module1.TLS_client_method();
-			ctx=Module1.SSL_CTX_new(method);
-			Module1.SSL_CTX_set_options(ctx,Module1.SSL_OP_IGNORE_UNEXPECTED_EOF);
-			ssl=Module1.SSL_new(ctx);
-			Module1.SSL_set_fd(ssl,(int)socket.Handle);
-			int error=Module1.SSL_connect(ssl);
+			method=OpenSSL.TLS_client_method();
+			ctx=OpenSSL.SSL_CTX_new(method);
+			OpenSSL.SSL_CTX_set_options(ctx,OpenSSL.SSL_OP_IGNORE_UNEXPECTED_EOF);
+			ssl=OpenSSL.SSL_new(ctx);
+			OpenSSL.SSL_set_fd(ssl,(int)socket.Handle);
+			int error=OpenSSL.SSL_connect(ssl);
 			if(error<=0)
 			{
-				Module1.report_SSL_error(error,ssl,"SSLClient.SSLStream","ctor");
+				OpenSSL.report_SSL_error(error,ssl,"SSLClient.SSLStream","ctor");
 				throw new SSLException("SSLClient.SSLStream","ctor","The connection closed during the TLS handshake");
 			}
 		}

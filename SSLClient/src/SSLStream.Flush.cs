@@ -26,14 +26,14 @@ namespace SSLClient
 				}
 			}
 			int error;
-			error=Module1.SSL_write(ssl,bytearray,bufpos,0);
+			error=OpenSSL.SSL_write(ssl,bytearray,bufpos,0);
 			if(error>0)
 			{
 				// The buffer is reset only on success, so failed data stays pending.
 				bufpos=0;
 				return;
 			}
-			Module1.report_SSL_error(error,ssl,"SSLClient.SSLStream","Flush");
+			OpenSSL.report_SSL_error(error,ssl,"SSLClient.SSLStream","Flush");
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace SSLClient
 			int error;
 			// Reads at most Count bytes into a temporary array, then copies them to Buffer at
 			// Offset.
-			error=Module1.SSL_read(ssl,buffer_2,Count,(void*)bytesread);
+			error=OpenSSL.SSL_read(ssl,buffer_2,Count,(void*)bytesread);
 			
 			if(*(int*)(bytesread)<=Count&&error>0)
 			{
@@ -27,7 +27,7 @@ namespace SSLClient
 				}
 				return *(int*)(bytesread);
 			}
-			Module1.report_SSL_error(error,ssl,"SSLClient.SSLStream","Read");
+			OpenSSL.report_SSL_error(error,ssl,"SSLClient.SSLStream","Read");
 			// Returns 0 on error, which callers see as end of stream.
 			return 0;
 

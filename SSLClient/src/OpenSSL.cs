@@ -8,7 +8,7 @@ namespace SSLClient
 	/// The native glue that SSLStream calls: each member calls the system's OpenSSL (libssl.so.3 and
 	/// its libcrypto.so.3) through DllImport.
 	/// </summary>
-	internal unsafe static class Module1
+	internal unsafe static class OpenSSL
 	{
 		private const string SSL="libssl.so.3";
 		private const string Crypto="libcrypto.so.3";
@@ -75,7 +75,7 @@ namespace SSLClient
 		/// <summary>
 		/// Frees a native buffer.
 		/// </summary>
-		public static void delete(sbyte* buffer)
+		public static void FreeBuffer(sbyte* buffer)
 		{
 			Marshal.FreeHGlobal((IntPtr)buffer);
 		}
