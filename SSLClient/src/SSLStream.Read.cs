@@ -12,18 +12,18 @@ namespace SSLClient
 			{
 				throw new SSLException("SSLClient.SSLStream","Flush","Attempt to write to closed SSL stream");
 			}
-			sbyte[] buffer_2=new sbyte[Count];
+			sbyte[] received=new sbyte[Count];
 			Meltara.SSL.int32BYREF bytesread=new Meltara.SSL.int32BYREF();
 			int error;
 			// Reads at most Count bytes into a temporary array, then copies them to Buffer at
 			// Offset.
-			error=OpenSSL.SSL_read(ssl,buffer_2,Count,(void*)bytesread);
+			error=OpenSSL.SSL_read(ssl,received,Count,(void*)bytesread);
 			
 			if(*(int*)(bytesread)<=Count&&error>0)
 			{
 				for(int i=0;i<*(int*)(bytesread);i++)
 				{
-					Buffer[i+Offset]=(byte)buffer_2[i];
+					Buffer[i+Offset]=(byte)received[i];
 				}
 				return *(int*)(bytesread);
 			}
