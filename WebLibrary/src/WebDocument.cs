@@ -64,8 +64,6 @@ namespace WebLibrary
 			char[] chars = HTML.ToCharArray();
 			int index = 0;
 
-			DateTime _start = DateTime.Now;
-
 			while ( index < HTML.Length )
 			{
 				// Leading whitespace is skipped only for the form checks. The element branch still
@@ -425,47 +423,47 @@ namespace WebLibrary
 			StringBuilder sb = new StringBuilder();
 
 			// get the string...
-			char[] @sbyte = String.ToCharArray( );
+			char[] chars = String.ToCharArray( );
 
 			// empty strings are pointless ...
-			if ( @sbyte.GetLength( 0 ) == 0 ) return "";
+			if ( chars.GetLength( 0 ) == 0 ) return "";
 
 			// for each character, determine if it is one we don't need encoded per the rules
-			for ( int count = @sbyte.GetLowerBound( 0 ); count <= @sbyte.GetUpperBound( 0 ); count++ )
+			for ( int count = chars.GetLowerBound( 0 ); count <= chars.GetUpperBound( 0 ); count++ )
 			{
 				// go byte by byte; characters out of range for legal URLs are dropped
-				if ( @sbyte[ count ] < 256 )
+				if ( chars[ count ] < 256 )
 				{
 					// Letters from the 0-255 range, such as 'é', pass through unescaped.
-					if ( char.IsLetterOrDigit( @sbyte[ count ] ) )
+					if ( char.IsLetterOrDigit( chars[ count ] ) )
 					{
 						// we're just putting this here as a shortcut already... this statement all by itself would 
 						// make no difference
-						sb.Append( @sbyte[ count ] );
+						sb.Append( chars[ count ] );
 					}
-					else if ( @sbyte[ count ] == ' ' ) 
+					else if ( chars[ count ] == ' ' ) 
 					{
 						// convert spaces to plus signs
 						// could also leave as-is and let the computer sort it out, but since we're really going for 
 						// a compromise of portability vs. maybe-break-something, we'll do this
 						sb.Append("+");
 					}
-					else if ( @sbyte[ count ] == '-' )
+					else if ( chars[ count ] == '-' )
 					{
 						// also expressly required to be ignored
 						sb.Append( "-" );
 					}
-					else if ( @sbyte[ count ] == '_' )
+					else if ( chars[ count ] == '_' )
 					{
 						// also expressly required to be ignored
 						sb.Append( "_" );
 					}
-					else if ( @sbyte[ count ] == '.' )
+					else if ( chars[ count ] == '.' )
 					{
 						// also expressly required to be ignored
 						sb.Append( "." );
 					}
-					else if ( @sbyte[ count ] == '&' && String.IndexOf( ';', count ) != -1 )
+					else if ( chars[ count ] == '&' && String.IndexOf( ';', count ) != -1 )
 					{
 						// if it is a character entity e.g. &quot;, character-convert it
 						// if it is NOT a character entity, as when someone searches for an ampersand, default to %26
@@ -551,7 +549,7 @@ namespace WebLibrary
 					{
 						// Characters below 256 always give two uppercase hex digits, e.g. '/' (47)
 						// gives "%2F" and '\n' (10) gives "%0A".
-						sb.AppendFormat( "%{0}{1}", Convert.ToString( @sbyte[ count ] / 16, 16 ).ToUpper(), Convert.ToString( @sbyte[ count ] % 16, 16 ).ToUpper() );
+						sb.AppendFormat( "%{0}{1}", Convert.ToString( chars[ count ] / 16, 16 ).ToUpper(), Convert.ToString( chars[ count ] % 16, 16 ).ToUpper() );
 					}
 				}
 			}
