@@ -114,13 +114,13 @@ namespace WebLibrary
 			{
 				// A direct secure connection goes to the port the URI names, or 443 where it
 				// names none.
-				if(proxy == null || proxy.IsBypassed(new Uri("https://" + this.uri.Host.ToString() + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery)))
+				if(proxy == null || proxy.IsBypassed(new Uri("https://" + this.uri.Host + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery)))
 				{
 					return new SSLClient.SSLStream(this.uri.Host, this.uri.Port > 0 ? this.uri.Port : 443, this.Timeout);
 				}
 				else
 				{
-					Uri proxyuri = proxy.GetProxy(new Uri("https://" + this.uri.Host.ToString() + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery));
+					Uri proxyuri = proxy.GetProxy(new Uri("https://" + this.uri.Host + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery));
 					IPAddress ipaddress;
 
 					// Only the first resolved proxy address is tried; an empty address list raises
@@ -229,7 +229,7 @@ namespace WebLibrary
 			{
 				// Plain requests default to port 80; with a proxy the stream goes to the proxy and
 				// WriteHeaders sends an absolute URI.
-				if(proxy == null || proxy.IsBypassed(new Uri("http://" + this.uri.Host.ToString() + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery)))
+				if(proxy == null || proxy.IsBypassed(new Uri("http://" + this.uri.Host + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery)))
 				{
 					// create communication stream directly with host
 					TcpClient tcpclient = new TcpClient(this.uri.Host, this.uri.Port > 0 ? this.uri.Port : 80);
@@ -240,7 +240,7 @@ namespace WebLibrary
 				{
 					ifusinghttpproxy = true;
 					// create communication stream with proxy
-					Uri proxyuri = proxy.GetProxy(new Uri("http://" + this.uri.Host.ToString() + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery));
+					Uri proxyuri = proxy.GetProxy(new Uri("http://" + this.uri.Host + (this.uri.Port > 0 ? ":" + this.uri.Port.ToString() : "") + this.uri.PathAndQuery));
 					TcpClient tcpclient = new TcpClient(proxyuri.Host, proxyuri.Port);
 
 					return tcpclient.GetStream();

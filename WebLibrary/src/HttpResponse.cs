@@ -62,11 +62,11 @@ namespace WebLibrary {
 
 			int HeaderEnd = -1; 
 			for (int i = 0; i < DataRead-1; i++) {
-				if ((this.buffer[i] == (byte)10) && (this.buffer[i+1] == (byte)10)) {
+				if ((this.buffer[i] == 10) && (this.buffer[i+1] == 10)) {
 					HeaderEnd = i+2;
 					break;
 				}
-				else if ((i<DataRead-3) && (this.buffer[i] == (byte)13) && (this.buffer[i+1] == (byte)10) && (this.buffer[i+2] == (byte)13) && (this.buffer[i+3] == (byte)10)) {
+				else if ((i<DataRead-3) && (this.buffer[i] == 13) && (this.buffer[i+1] == 10) && (this.buffer[i+2] == 13) && (this.buffer[i+3] == 10)) {
 					HeaderEnd = i+4;
 					break;
 				}
@@ -89,10 +89,10 @@ namespace WebLibrary {
 				int j=headerstart;
 				while (j<HeaderEnd) {
 					//Encountered line break 
-					if (this.buffer[j] == (byte)10) {
+					if (this.buffer[j] == 10) {
 
 						//Double line break 
-						 if ((j>headerstart) && (this.buffer[j-1] == (byte)10)) {
+						 if ((j>headerstart) && (this.buffer[j-1] == 10)) {
 							if(j-1-headerstart > 0) {
 								HeaderReadLine = Encoding.Default.GetString(this.buffer, headerstart, j-1-headerstart);
 							}
@@ -194,10 +194,10 @@ namespace WebLibrary {
 
 				int i=HeaderEnd;
 				while (true) {
-					int j=i + ((i<DataRead-1) && (this.buffer[i]==(byte)13) && (this.buffer[i+1]==(byte)10) ? 2:0);
+					int j=i + ((i<DataRead-1) && (this.buffer[i]==13) && (this.buffer[i+1]==10) ? 2:0);
 
 					while (j<DataRead-1) {
-						if ((this.buffer[j]==(byte)13) && (this.buffer[j+1]==(byte)10)) {break;}
+						if ((this.buffer[j]==13) && (this.buffer[j+1]==10)) {break;}
 						j++;
 					}
 
@@ -233,7 +233,7 @@ namespace WebLibrary {
 
 					i += chunklength;
 
-					if ((i<DataRead-2) && (this.buffer[i]==(byte)13) && (this.buffer[i+1]==(byte)10)) {
+					if ((i<DataRead-2) && (this.buffer[i]==13) && (this.buffer[i+1]==10)) {
 						Array.Copy(this.buffer, i+2, this.buffer, i, DataRead-(i+2));
 						DataRead-=2;
 					}
@@ -269,7 +269,7 @@ namespace WebLibrary {
 		public override long ContentLength {
 			get {
 				if (this.headers["Content-Length"] != null) {
-					return (long) int.Parse(this.headers["Content-Length"]);
+					return int.Parse(this.headers["Content-Length"]);
 				}
 				else {
 					return -1;
