@@ -71,7 +71,7 @@ namespace TMPageRead
 			htmlsource = Regex.Replace(htmlsource, @"class=(?<Section>\w+)", @"class=""$1""");
 			htmlsource = Regex.Replace(htmlsource, @"id=(?<Section>\w+)", @"id=""$1""");
 			
-			htmlsource = Regex.Replace(htmlsource, Convert.ToString('\n'), Environment.NewLine);
+			htmlsource = Regex.Replace(htmlsource, "\n", Environment.NewLine);
 			// Line breaks become spaces so that '.' in the patterns, which does not match '\n',
 			// can span what were separate lines.
 			htmlsource = Regex.Replace(htmlsource, @"[\r\n]", " ");
@@ -93,11 +93,10 @@ namespace TMPageRead
 				int diff = Math.Abs(int.Parse(endSeat) - int.Parse(tNums.Groups["StartSeat"].Value));
 				// The step spreads the tickets from the start seat to the end seat. For seats 1 - 3
 				// with quantity 3 it is 2 / 2 = 1, giving seats 1, 2, 3; seats 1 - 2 give 1, 2.
-				int dif = parsedTickets.Length > 1 ? diff / (parsedTickets.Length - 1) : 0;
+				int step = parsedTickets.Length > 1 ? diff / (parsedTickets.Length - 1) : 0;
 				
-				int l = parsedTickets.Length;
 				int stSeat = int.Parse(tNums.Groups["StartSeat"].Value);
-				for (i = 0; i < l; stSeat += dif, i++)
+				for (i = 0; i < parsedTickets.Length; stSeat += step, i++)
 				{
 					// matchtickets2 has no BuildingFacilityCharge group, so this path always
 					// stores a building charge of zero. The convenience charge is zero when its
